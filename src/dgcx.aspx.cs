@@ -1,0 +1,25 @@
+using DevExpress.Web.ASPxGridView.Export;
+using DevExpress.Web.ASPxGridView;
+using DevExpress.Web.ASPxEditors;
+using DevExpress.Web.ASPxTabControl;
+
+public partial class management_BrkCharges_dgcx : System.Web.UI.Page
+{
+    private void TabVisibility(string onoff)
+    {
+        // Matching is case-sensitive: only "Off" disables and only "on" enables; any other value
+        // leaves the tab as it is.
+        if (onoff == "Off")
+        {
+            TabPage tpg = ASPxPageControl1.TabPages.FindByName("General");
+            tpg.Enabled = false;
+        }
+
+        if (onoff == "on")
+        {
+            TabPage tpg = ASPxPageControl1.TabPages.FindByName("General");
+            tpg.Enabled = true;
+        }
+
+    }
+}
