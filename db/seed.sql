@@ -13,3 +13,15 @@ insert into Master_Settlements values
     ('2026241', 'N', 1, '2026-12-11', '2026-12-14', '2026-12-11 23:59:59');
 
 insert into tbl_master_ifs values ('IFS0000001', 'Growth Fund Scheme'), ('IFS0000002', 'Income Fund Scheme');
+
+insert into tbl_master_contact values ('CL00000001', 'Meera Iyer', 'CL'), ('CL00000002', 'Rahul Khanna', 'CL'),
+    ('FM00000001', 'Vikram Shah', 'FM'), ('FM00000002', 'Nisha Menon', 'FM'), ('FM00000003', 'Arjun Das', 'FM');
+
+insert into Master_Equity values (1, 1, 'INFY'), (2, 1, 'RELIANCE'), (3, 1, 'TCS'), (4, 2, 'NIFTY26DECFUT');
+insert into Trans_CustomerTrades (CustomerTrades_CustomerID, CustomerTrades_CompanyID, CustomerTrades_SegmentID, CustomerTrades_SettlementNumber,
+    CustomerTrades_SettlementType, CustomerTrades_TradeDate, CustomerTrades_SeriesID, CustomerTrades_Quantity, CustomerTrades_MarketRate,
+    CustomerTrades_MarketValue, CustomerTrades_ExchangeTradesID) values
+    ('CL00000001', 'COR0000001', 1, '2026241', 'N', '2026-12-11 10:15', 1, 40, 1512.5, 60500, 9001),
+    ('CL00000002', 'COR0000001', 1, '2026241', 'N', '2026-12-11 11:05', 1, 10, 1510, 15100, 9002),
+    ('CL00000001', 'COR0000001', 1, '2026241', 'N', '2026-12-11 12:30', 2, 25, 2875.125, 71878.125, 9003),
+    ('CL00000002', 'COR0000001', 1, '2026241', 'N', '2026-12-11 14:45', 3, 5, 3990, 19950, 9004);

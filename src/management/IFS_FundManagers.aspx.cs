@@ -10,7 +10,7 @@ using System.Web.UI.WebControls;
 using DevExpress.Web.ASPxEditors;
 using DevExpress.Web.ASPxGridView;
 using DevExpress.Web.Data;
-using DevExpress.Data;
+using BusinessLogicLayer;
 
 public partial class management_IFS_FundManagers : System.Web.UI.Page
 {

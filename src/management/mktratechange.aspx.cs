@@ -8,7 +8,6 @@ using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
-using Microsoft.Reporting.WebForms;
 using BusinessLogicLayer;
 public partial class management_mktratechange : System.Web.UI.Page, System.Web.UI.ICallbackEventHandler, System.Web.SessionState.IRequiresSessionState
 {
@@ -246,7 +245,7 @@ public partial class management_mktratechange : System.Web.UI.Page, System.Web.U
         // throws FormatException.
         mktval.Text = Convert.ToString(Convert.ToDecimal(unitprice) * Convert.ToDecimal(uprice.Text));
         setfocus = null;
-        setfocus = strSplitArr[0].ToString() + "_" + rowid.Substring(0,3) + (id + 1) + "_" + strSplitArr[2].ToString();
+        setfocus = strSplitArr[0].ToString() + "_" + rowid.Substring(0,3) + (id + 1).ToString("00") + "_" + strSplitArr[2].ToString();
         ScriptManager.RegisterStartupScript(this, this.GetType(), "tabindexset", "tabindexset('" + setfocus + "');", true);
     }
     protected void btnupdate_Click(object sender, EventArgs e)

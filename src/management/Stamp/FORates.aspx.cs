@@ -7,15 +7,10 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
 using System.Web.UI.HtmlControls;
-using CrystalDecisions.Web;
-using CrystalDecisions.CrystalReports.Engine;
-using CrystalDecisions.Shared;
 using System.Data.SqlClient;
 using DevExpress.Web.ASPxGridView;
-using DevExpress.Web.ASPxCallbackPanel;
 using DevExpress.Web.ASPxEditors;
-using EntityLayer.CommonELS;
-using Converter;
+using BusinessLogicLayer;
 
 
 public partial class management_Stamp_FORates : System.Web.UI.Page, System.Web.UI.ICallbackEventHandler
@@ -23,7 +18,7 @@ public partial class management_Stamp_FORates : System.Web.UI.Page, System.Web.U
     DataTable DT = new DataTable();
     string data;
     DBEngine oDBEngine = new DBEngine(System.Configuration.ConfigurationSettings.AppSettings["DBConnectionDefault"]);
-    Converter.Converter oconverter = new Converter.Converter();
+    Converter oconverter = new Converter();
     string createdate; string modifydate;
     string createuser; string lastmodifyuser;
     int ID; int Pid;
