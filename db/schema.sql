@@ -141,3 +141,88 @@ begin
     end if;
     return next status;
 end $$;
+
+create table Config_StampRates_Log (
+    Log_ID serial primary key,
+    StampRates_ID int, StampRates_CompanyID varchar(10), StampRates_ExchangeSegmentID int, StampRates_ChargeGroupID varchar(20),
+    StampRates_DateFrom timestamp, StampRates_DateTo timestamp, StampRates_RateDelBuy numeric(18,6), StampRates_RateDelSale numeric(18,6),
+    StampRates_RateSqr numeric(18,6), StampRates_OnAuction varchar(3), StampRates_RateFutBuy numeric(18,6), StampRates_RateFutSale numeric(18,6),
+    StampRates_RateFutExp numeric(18,6), StampRates_OptBasis varchar(10), StampRates_RateOptBuy numeric(18,6), StampRates_RateOptSale numeric(18,6),
+    StampRates_FSBasis varchar(10), StampRates_RateFS numeric(18,6), StampRates_ApplicableFor varchar(10), StampRates_GnAcCodeControl varchar(20),
+    StampRates_GnAcCodeUnrealised varchar(20), StampRates_GnAcCodePro varchar(20), StampRates_CreateUser int, StampRates_CreateDateTime timestamp,
+    StampRates_ModifyUser int, StampRates_ModifyDateTime timestamp, StampRates_Status char(1), StampRates_RateDelBuyETF numeric(18,6),
+    StampRates_RateDelSaleETF numeric(18,6), StampRates_RateSqrETF numeric(18,6)
+);
+
+-- Charge groups (type 2: stamp duty groups) and the general ledger accounts rates post to.
+create table Master_ChargeGroup (ChargeGroup_Code varchar(20) primary key, ChargeGroup_Name varchar(100), ChargeGroup_Type varchar(2));
+create table Master_MainAccount (MainAccount_AccountCode varchar(20) primary key, MainAccount_Name varchar(100));
+
+-- Adds a row of rates; ResultId is its id.
+create function StampRateInsert(StampRates_CompanyID varchar, StampRates_ExchangeSegmentID int, StampRates_DateFrom timestamp,
+    StampRates_RateDelBuy numeric, StampRates_RateDelSale numeric, StampRates_RateSqr numeric, StampRates_RateDelBuyETF numeric,
+    StampRates_RateDelSaleETF numeric, StampRates_RateSqrETF numeric, StampRates_OnAuction varchar, StampRates_RateFutBuy numeric,
+    StampRates_RateFutSale numeric, StampRates_RateOptBuy numeric, StampRates_RateFS numeric, StampRates_RateFutExp numeric,
+    StampRates_RateOptSale numeric, StampRates_FSBasis varchar, StampRates_OptBasis varchar, StampRates_RateFutBuyIX numeric,
+    StampRates_RateFutSaleIX numeric, StampRates_RateOptBuyIX numeric, StampRates_RateFSIX numeric, StampRates_RateFutExpIX numeric,
+    StampRates_RateOptSaleIX numeric, StampRates_FSBasisIX varchar, StampRates_OptBasisIX varchar, StampRates_ApplicableFor varchar,
+    StampRates_GnAcCodeControl varchar, StampRates_GnAcCodeUnrealised varchar, StampRates_GnAcCodePro varchar, StampRates_CreateUser int,
+    StampRates_CreateDateTime timestamp, StampRates_ModifyUser varchar, StampRates_ChargeGroupID varchar)
+returns table (ResultId bigint) language sql as $$
+    insert into Config_StampRates (StampRates_CompanyID, StampRates_ExchangeSegmentID, StampRates_DateFrom, StampRates_RateDelBuy,
+        StampRates_RateDelSale, StampRates_RateSqr, StampRates_RateDelBuyETF, StampRates_RateDelSaleETF, StampRates_RateSqrETF,
+        StampRates_OnAuction, StampRates_RateFutBuy, StampRates_RateFutSale, StampRates_RateOptBuy, StampRates_RateFS, StampRates_RateFutExp,
+        StampRates_RateOptSale, StampRates_FSBasis, StampRates_OptBasis, StampRates_RateFutBuyIX, StampRates_RateFutSaleIX,
+        StampRates_RateOptBuyIX, StampRates_RateFSIX, StampRates_RateFutExpIX, StampRates_RateOptSaleIX, StampRates_FSBasisIX,
+        StampRates_OptBasisIX, StampRates_ApplicableFor, StampRates_GnAcCodeControl, StampRates_GnAcCodeUnrealised, StampRates_GnAcCodePro,
+        StampRates_CreateUser, StampRates_CreateDateTime, StampRates_ModifyUser, StampRates_ChargeGroupID, StampRates_Status)
+    values ($1, $2, $3, $4, $5, $6, $7, $8, $9, $10, $11, $12, $13, $14, $15, $16, $17, $18, $19, $20, $21, $22, $23, $24, $25, $26,
+        $27, $28, $29, $30, $31, $32, nullif($33, '')::int, $34, 'A')
+    returning StampRates_ID;
+$$;
+
+-- Fund managers of an IFS (management/IFS_FundManagers.aspx); FundManager_FMID is a contact.
+create table Trans_FundManager (
+    FundManager_ID serial primary key,
+    FundManager_Company varchar(10),
+    FundManager_Segment int,
+    FundManager_IfsCode varchar(50),
+    FundManager_FMID varchar(10),
+    FundManager_DateFrom timestamp,
+    FundManager_DateTo timestamp,
+    FundManager_CreateUser int,
+    FundManager_CreateDateTime timestamp,
+    FundManager_ModifyUser int,
+    FundManager_ModifyDateTime timestamp
+);
+
+-- ACTION IFSFMFetch: the IFS's fund managers; IFSFMInsert, IFSFMEdit, IFSFMDelete change them.
+create type FundManagerRow as (FundManager_ID int, FM varchar, FundManager_Name varchar, DateFrom timestamp, DateTo timestamp);
+create function PRC_IFSFMINSERTUPDATEFETCHDELETE(ACTION varchar, FUNDMANAGER_ID int default null, FUNDMANAGER_COMPANY varchar default null,
+    FUNDMANAGER_SEGMENT int default null, FUNDMANAGER_IFSCODE varchar default null, FUNDMANAGER_FMID varchar default null,
+    FUNDMANAGER_DATEFROM timestamp default null, FUNDMANAGER_DATETO timestamp default null, UserId int default null)
+returns setof FundManagerRow language plpgsql as $$
+#variable_conflict use_variable
+declare
+    n int;
+begin
+    if ACTION = 'IFSFMFetch' then
+        return query select f.FundManager_ID, f.FundManager_FMID, c.cnt_name, f.FundManager_DateFrom, f.FundManager_DateTo
+            from Trans_FundManager f left join tbl_master_contact c on c.cnt_internalId = f.FundManager_FMID
+            where f.FundManager_IfsCode = FUNDMANAGER_IFSCODE order by f.FundManager_ID;
+        return;
+    elsif ACTION = 'IFSFMInsert' then
+        insert into Trans_FundManager (FundManager_Company, FundManager_Segment, FundManager_IfsCode, FundManager_FMID, FundManager_DateFrom,
+            FundManager_DateTo, FundManager_CreateUser, FundManager_CreateDateTime)
+        values (FUNDMANAGER_COMPANY, FUNDMANAGER_SEGMENT, FUNDMANAGER_IFSCODE, FUNDMANAGER_FMID, FUNDMANAGER_DATEFROM, FUNDMANAGER_DATETO, UserId, getdate());
+    elsif ACTION = 'IFSFMEdit' then
+        update Trans_FundManager f set FundManager_Company = FUNDMANAGER_COMPANY, FundManager_Segment = FUNDMANAGER_SEGMENT,
+            FundManager_FMID = FUNDMANAGER_FMID, FundManager_DateFrom = FUNDMANAGER_DATEFROM,
+            FundManager_DateTo = FUNDMANAGER_DATETO, FundManager_ModifyUser = UserId, FundManager_ModifyDateTime = getdate()
+        where f.FundManager_ID = FUNDMANAGER_ID;
+    elsif ACTION = 'IFSFMDelete' then
+        delete from Trans_FundManager f where f.FundManager_ID = FUNDMANAGER_ID;
+    end if;
+    get diagnostics n = row_count;
+    perform set_config('sqlserver.rowcount', n::text, true);
+end $$;

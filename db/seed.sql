@@ -25,3 +25,16 @@ insert into Trans_CustomerTrades (CustomerTrades_CustomerID, CustomerTrades_Comp
     ('CL00000002', 'COR0000001', 1, '2026241', 'N', '2026-12-11 11:05', 1, 10, 1510, 15100, 9002),
     ('CL00000001', 'COR0000001', 1, '2026241', 'N', '2026-12-11 12:30', 2, 25, 2875.125, 71878.125, 9003),
     ('CL00000002', 'COR0000001', 1, '2026241', 'N', '2026-12-11 14:45', 3, 5, 3990, 19950, 9004);
+
+insert into Master_ChargeGroup values ('CG01', 'Retail', '2'), ('CG02', 'Institutional', '2'), ('CG03', 'Brokerage slab', '1');
+insert into Master_MainAccount values ('SYSTM00041', 'Stamp duty payable'), ('SYSTM00042', 'Stamp duty unrealised'), ('SYSTM00043', 'Stamp duty pro');
+insert into Config_StampRates (StampRates_CompanyID, StampRates_ExchangeSegmentID, StampRates_ChargeGroupID, StampRates_DateFrom,
+    StampRates_RateDelBuy, StampRates_RateDelSale, StampRates_RateSqr, StampRates_OnAuction, StampRates_OptBasis, StampRates_FSBasis,
+    StampRates_ApplicableFor, StampRates_GnAcCodeControl, StampRates_GnAcCodeUnrealised, StampRates_GnAcCodePro, StampRates_CreateUser,
+    StampRates_CreateDateTime, StampRates_Status, StampRates_OptBasisIX, StampRates_FSBasisIX)
+values ('COR0000001', 1, 'CG02', '2026-04-01', 0.015, 0, 0.003, 'No', 'Premium', 'Settlement', 'All', 'SYSTM00041', 'SYSTM00042', 'SYSTM00043',
+    1, '2026-04-01 09:00', 'A', 'Premium', 'Settlement');
+
+insert into Trans_FundManager (FundManager_Company, FundManager_Segment, FundManager_IfsCode, FundManager_FMID, FundManager_DateFrom,
+    FundManager_DateTo, FundManager_CreateUser, FundManager_CreateDateTime)
+values ('COR0000001', 1, 'IFS0000001', 'FM00000001', '2026-01-01', '2026-12-31', 1, '2026-01-01 09:00');

@@ -78,7 +78,7 @@ namespace DevExpress.Web.ASPxEditors
         public override object Value
         {
             get { return base.Value; }
-            set { base.Value = value == null ? null : (object)Convert.ToDateTime(value); }
+            set { base.Value = value == null || value is DBNull ? null : (object)Convert.ToDateTime(value); }
         }
 
         protected override void LoadPostedText(string text)
