@@ -35,6 +35,8 @@ do \$\$ begin
 end \$\$;
 grant pg_read_server_files to $DB;
 create database $DB owner $DB;
+\\c $DB
+grant execute on function pg_read_file(text) to $DB;
 SQL
     for f in stubs/sqlserver/tsql.sql db/schema.sql db/seed.sql; do
         PGPASSWORD=$DB psql -q -v ON_ERROR_STOP=1 -h 127.0.0.1 -p "$PG_PORT" -U $DB -d $DB -f "$ROOT/$f" >/dev/null
@@ -43,8 +45,9 @@ SQL
 
 start() {
     stop >/dev/null
-    mkdir -p "$RUN" "$SQL_FILES/CDSL Signatures" "$ROOT/src/Documents/CDSL_Signatures"
+    mkdir -p "$RUN" "$SQL_FILES/CDSL Signatures" "$ROOT/src/Documents/CDSL_Signatures"   # SaveCSVsql; SaveCSV and the signatures
     chmod 777 "$SQL_FILES" "$SQL_FILES/CDSL Signatures"
+    find "$SQL_FILES" -maxdepth 1 -type f -delete   # copies left by failed imports into the old database
     database
     dotnet "$RUN/sqlserver/sqlserver.dll" $SQL_PORT "Host=127.0.0.1;Port=$PG_PORT;Username=$DB;Password=$DB;Database=$DB" \
         >"$RUN/sqlserver.log" 2>&1 &

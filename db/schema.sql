@@ -226,3 +226,64 @@ begin
     get diagnostics n = row_count;
     perform set_config('sqlserver.rowcount', n::text, true);
 end $$;
+
+-- CDSL beneficial owners (BO) and their signature bitmaps (management/Import_cdslBODetails.aspx).
+create table Master_CdslBO (
+    BO_ID varchar(16) primary key,
+    BO_Name varchar(100),
+    BO_PAN varchar(10),
+    BO_Address varchar(200),
+    BO_Module varchar(10),
+    BO_ModifyUser int,
+    BO_ModifyDateTime timestamp
+);
+create table Master_CdslBOSignature (
+    BO_ID varchar(16),
+    Signature_Type char(1),
+    Signature_Path varchar(200),
+    Signature_Module varchar(10),
+    primary key (BO_ID, Signature_Type)
+);
+
+-- The text of an element's child, as ConvertDataTableToXML and DataSet.GetXml write a row.
+create function xml_field(r xml, name text) returns text
+    language sql immutable as $$ select (xpath('/*/' || name || '/text()', r))[1]::text $$;
+
+-- FilePath: the DPA5 file made '|'-separated, a BO a line: BO id|name|PAN|address. Gives the BO ids.
+create function SP_Import_DPA5(FilePath varchar, Module varchar, ModifyUser varchar) returns table (BO_ID varchar) language sql as $$
+    insert into Master_CdslBO as b (BO_ID, BO_Name, BO_PAN, BO_Address, BO_Module, BO_ModifyUser, BO_ModifyDateTime)
+    select f[1], f[2], f[3], f[4], Module, ModifyUser::int, getdate()
+    from (select string_to_array(line, '|') as f from regexp_split_to_table(pg_read_file(FilePath), E'\r?\n') as line where trim(line) <> '') l
+    on conflict (BO_ID) do update set BO_Name = excluded.BO_Name, BO_PAN = excluded.BO_PAN, BO_Address = excluded.BO_Address,
+        BO_Module = excluded.BO_Module, BO_ModifyUser = excluded.BO_ModifyUser, BO_ModifyDateTime = excluded.BO_ModifyDateTime
+    returning b.BO_ID;
+$$;
+
+-- FileXML: the DPB9 file's lines (Col1 the record type, RowRef the BO record a line belongs to):
+-- 00~BO id~name~PAN starts a BO, 01~address follows it. Gives the BO ids, or one row saying that
+-- nothing is importable.
+create function Import_CdslClientMaster(FileXML text, UserID int) returns table (BO_ID varchar) language plpgsql as $$
+begin
+    return query
+    with line as (select xml_field(r, 'Col1') as type, xml_field(r, 'Col2') as c2, xml_field(r, 'Col3') as c3, xml_field(r, 'Col4') as c4,
+                         xml_field(r, 'RowRef') as ref
+                  from unnest(xpath('/NewDataSet/Import_DPB9', FileXML::xml)) as r)
+    insert into Master_CdslBO as b (BO_ID, BO_Name, BO_PAN, BO_Address, BO_Module, BO_ModifyUser, BO_ModifyDateTime)
+    select h.c2, h.c3, h.c4, a.c2, 'DPB9', UserID, getdate()
+    from line h left join line a on a.ref = h.ref and a.type = '01'
+    where h.type = '00' and h.c2 ~ '^[0-9]{16}$'
+    on conflict on constraint master_cdslbo_pkey do update set BO_Name = excluded.BO_Name, BO_PAN = excluded.BO_PAN,
+        BO_Address = excluded.BO_Address, BO_Module = excluded.BO_Module, BO_ModifyUser = excluded.BO_ModifyUser,
+        BO_ModifyDateTime = excluded.BO_ModifyDateTime
+    returning b.BO_ID;
+    if not found then
+        return query select 'No Importable BO Record In The File'::varchar;
+    end if;
+end $$;
+
+-- FilePath: "type,BO id,path;" entries; records each BO's signature paths.
+create function SP_Import_signature(FilePath varchar, Module varchar, ModifyUser varchar) returns void language sql as $$
+    insert into Master_CdslBOSignature (BO_ID, Signature_Type, Signature_Path, Signature_Module)
+    select e[2], e[1], e[3], Module from (select string_to_array(entry, ',') as e from regexp_split_to_table(pg_read_file(FilePath), ';') as entry where entry <> '') s
+    on conflict (BO_ID, Signature_Type) do update set Signature_Path = excluded.Signature_Path, Signature_Module = excluded.Signature_Module;
+$$;

@@ -34,7 +34,10 @@ public class Browser
     {
         var content = new MultipartFormDataContent();
         var fields = new Dictionary<string, string>(Form);
-        foreach (var (name, value) in changes) fields[name] = value;
+        foreach (var (name, value) in changes)
+        {
+            if (value == null) fields.Remove(name); else fields[name] = value;
+        }
         foreach (var pair in fields) content.Add(new StringContent(pair.Value), pair.Key);
         content.Add(new ByteArrayContent(data), field, fileName);
         return Load(http.PostAsync(FormAction(), content).Result);
@@ -52,6 +55,11 @@ public class Browser
     {
         Get("Default.aspx");
         return Post(("ddlUser", user), ("ddlSegment", segment), ("ddlSettlement", settlement), ("ddlCompany", company), ("ddlIFS", ifs), ("btnSignIn", "Sign in"));
+    }
+
+    public byte[] Bytes(string url)
+    {
+        return http.GetByteArrayAsync(url).Result;
     }
 
     public string Value(string name)

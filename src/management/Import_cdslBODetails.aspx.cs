@@ -221,7 +221,7 @@ public partial class management_Import_cdslBODetails : System.Web.UI.Page
             {
                 return;
             }
-            FileInfo oFileInfoOrginal = new FileInfo(fileEntries[0].ToString().ToLower());
+            FileInfo oFileInfoOrginal = new FileInfo(fileEntries[0].ToString());
             // Overwrite is true, so a later import replaces an earlier image of the same name.
             oFileInfoOrginal.CopyTo(NewFilePath, true);
             strBuilder.Append(type + "," + name + ",CDSL_Signatures/" + RelativePathSave + ";");
