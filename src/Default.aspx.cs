@@ -14,7 +14,7 @@ public partial class _Default : System.Web.UI.Page
             Fill(ddlUser, "select user_id, user_name from tbl_master_user order by user_id");
             Fill(ddlCompany, "select cmp_internalid, cmp_name from tbl_master_company order by cmp_internalid");
             Fill(ddlSegment, "select seg_id, seg_name from tbl_master_segment order by seg_id");
-            Fill(ddlSettlement, "select settlements_Number + settlements_TypeSuffix as settno, settlements_Number + settlements_TypeSuffix + ' (' + seg_name + ')' as name from Master_Settlements join tbl_master_segment on seg_id = Settlements_ExchangeSegmentID order by Settlements_StartDateTime");
+            Fill(ddlSettlement, "select settlements_Number + settlements_TypeSuffix as settno, settlements_Number + settlements_TypeSuffix + ' (' + seg_name + ')' as name from Master_Settlements join tbl_master_segment on seg_id = Settlements_ExchangeSegmentID order by Settlements_StartDateTime desc");
             Fill(ddlIFS, "select ifs_code, ifs_name from tbl_master_ifs order by ifs_code");
         }
         if (Session["userid"] != null)

@@ -16,7 +16,8 @@
 // - The rows a procedure affected are the number it leaves in the setting sqlserver.rowcount
 //   (perform set_config('sqlserver.rowcount', n::text, true)); a plain statement's are PostgreSQL's.
 // - Each request runs in one transaction; an error rolls it back and reaches the client as a
-//   SQL Server error carrying PostgreSQL's message.
+//   SQL Server error carrying PostgreSQL's message. So no session state outlives a request, and
+//   the reset-connection flag of a pooled connection needs nothing more.
 using System.Globalization;
 using System.Net;
 using System.Net.Sockets;

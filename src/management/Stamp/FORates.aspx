@@ -17,9 +17,9 @@
         function OnChargeChanged(s) { if (s.options[s.selectedIndex].text == 'None') displaynotaccount(); else displayaccount(); }
         // Refuses the save while a rate box holds something that is not a number.
         function textValidation() {
-            var boxes = document.getElementById('rates').getElementsByTagName('input');
+            var boxes = document.querySelectorAll('#cmRows input, #foRows input');
             for (var i = 0; i < boxes.length; i++) {
-                if (boxes[i].type == 'text' && boxes[i].value != '' && isNaN(boxes[i].value)) {
+                if (boxes[i].value != '' && isNaN(boxes[i].value)) {
                     alert('Rates must be numbers.'); boxes[i].focus(); return false;
                 }
             }
