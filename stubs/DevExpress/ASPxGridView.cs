@@ -28,8 +28,7 @@ namespace DevExpress.Web.Data
 
     public class ASPxDataUpdatingEventArgs : CancelEventArgs
     {
-        public ASPxDataUpdatingEventArgs(OrderedDictionary keys, OrderedDictionary newValues) { Keys = keys; NewValues = newValues; }
-        public OrderedDictionary Keys { get; private set; }
+        public ASPxDataUpdatingEventArgs(OrderedDictionary newValues) { NewValues = newValues; }
         public OrderedDictionary NewValues { get; private set; }
     }
 }
@@ -249,7 +248,7 @@ namespace DevExpress.Web.ASPxGridView
             {
                 OrderedDictionary keys = new OrderedDictionary();
                 keys[KeyFieldName] = EditKey;
-                ASPxDataUpdatingEventArgs updating = new ASPxDataUpdatingEventArgs(keys, values);
+                ASPxDataUpdatingEventArgs updating = new ASPxDataUpdatingEventArgs(values);
                 if (RowUpdating != null)
                 {
                     RowUpdating(this, updating);
