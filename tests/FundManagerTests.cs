@@ -29,6 +29,10 @@ public class FundManagerTests
         Assert.Equal(1, Rows("FundManager_IfsCode = 'IFS0000001' and FundManager_FMID = 'FM00000003' and FundManager_DateFrom = '2026-03-01' and FundManager_ModifyUser = 1"));
         Assert.Equal(0, Rows("FundManager_IfsCode = 'IFS0000001' and FundManager_FMID = 'FM00000002'"));
 
+        GridCommand(page.Get(Page), "STARTEDIT|1");
+        Assert.DoesNotContain("Already Exists", Save(page, "FM00000003", "01-04-2026", "30-04-2026").Html);
+        Assert.Equal(1, Rows("FundManager_FMID = 'FM00000003' and FundManager_DateFrom = '2026-04-01' and FundManager_DateTo = '2026-04-30'"));
+
         int id = (int)Database.Scalar("select FundManager_ID from Trans_FundManager where FundManager_FMID = 'FM00000003'");
         GridCommand(page.Get(Page), "CUSTOMCALLBACK|Delete~" + id);
         Assert.Equal(0, Rows("FundManager_FMID = 'FM00000003'"));
@@ -57,5 +61,13 @@ public class FundManagerTests
         GridCommand(page, "STARTEDIT|1");
         Assert.Contains("OldState();", page.Post((Form + "btnCancel", "Cancel")).Html);
         Assert.Null(GridCommand(page, "CANCELEDIT").Value(Form + "txtFundManager"));
+    }
+
+    [Fact]
+    public void AnExpiredSessionSignsOff()
+    {
+        var page = GridCommand(new Browser().SignIn().Get(Page), "ADDNEWROW");
+        var expired = new Browser { Url = page.Url, Html = page.Html, Form = new Dictionary<string, string>(page.Form) };
+        Assert.Contains("SignOff();", GridCommand(expired, "CANCELEDIT").Html);
     }
 }

@@ -46,20 +46,13 @@ public class ImportTests
     }
 
     [Fact]
-    public void NothingImportableAndALeftOverCopyAreReported()
+    public void NothingImportableIsReportedAndAFailedImportLeavesNoCopyToBlockARetry()
     {
         Assert.Contains("Importable", Status(Import("DPB9", "empty.txt", "H~20261211~0\nT~0\n")));
 
-        File.WriteAllText(SqlFolder + "failed.txt", "left by an import that failed");
-        try
-        {
-            string status = Status(Import("DPB9", "failed.txt", "H~20261211~0\nT~0\n"));
-            Assert.EndsWith("<br>Error importing. Please try again", status);
-            Assert.True(status.Length > 40, status);
-        }
-        finally
-        {
-            File.Delete(SqlFolder + "failed.txt");
-        }
+        Assert.EndsWith("<br>Error importing. Please try again", Status(Import("DPB9", "retry.txt", "H~20261211~1\n00~1201090000000055~Ravi Iyer~ABCPI1234KXYZ\nT~1\n")));
+        Assert.False(File.Exists(SqlFolder + "retry.txt"));
+        Assert.Equal(System.Net.HttpStatusCode.NotFound, new HttpClient().GetAsync(new Uri(Browser.Site, "Documents/retry.txt")).Result.StatusCode);
+        Assert.Equal("File retry.txt Successfully Updated ", Status(Import("DPB9", "retry.txt", "H~20261211~1\n00~1201090000000055~Ravi Iyer~ABCPI1234K\nT~1\n")));
     }
 }

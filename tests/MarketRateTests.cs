@@ -33,6 +33,7 @@ public class MarketRateTests
     {
         var page = new Browser().SignIn().Get(Page);
         Assert.Equal("Scrips~3;TCS", page.Callback("__Page", "Scrips~3;TCS"));
+        new Browser().SignIn().Get(Page).Callback("__Page", "Scrips~1;INFY");   // another user's choice stays theirs
         page.Post(("Instrument", "rdInstrumentSelected"), ("btn_show", "Show"));
         Assert.Equal("3990.00", page.Value("grdmktrate$ctl02$txtUnitPric"));
         Assert.Null(page.Value("grdmktrate$ctl03$txtUnitPric"));

@@ -9,6 +9,7 @@ public class StampRateTests
     [Fact]
     public void AddThenEditLogsTheOldRow()
     {
+        Assert.Contains("SignOff();", new Browser().Get(Page + "?id=ADD").Html);
         var page = new Browser().SignIn().Get(Page + "?id=ADD");
         Assert.Matches("<select name=\"ddlcmpname\"[^>]*disabled", page.Html);
         Assert.Contains("<option value=\"COR0000001\" selected=\"selected\">", page.Html);
@@ -16,6 +17,11 @@ public class StampRateTests
         Assert.Equal(DateTime.Now.ToString("dd-MM-yyyy"), page.Value("Dateedit"));
         Assert.Equal("All", page.Value("ddlcharge"));
         Assert.Equal("No", page.Value("ddlauction"));
+
+        page.Post(("Dateedit", "01-06-2026"), ("txtdelpurchase", "abc"), ("txtGroup_hidden", "CG01"), ("btnSave", "Save"));
+        Assert.DoesNotContain("editwin.close()", page.Html);
+        Assert.Contains("alert('Unable To Save.", page.Html);
+        Assert.Equal(0, Count("StampRates_DateFrom = '2026-06-01'"));
 
         page.Post(("Dateedit", "01-06-2026"), ("txtdelpurchase", "0.02"), ("txtdelsale", "0.005"), ("txtGroup", "Retail[CG01]"),
             ("txtGroup_hidden", "CG01"), ("ddlrmainacc", "SYSTM00041"), ("btnSave", "Save"));

@@ -41,6 +41,7 @@ public partial class management_IFS_FundManagers : System.Web.UI.Page
         if (HttpContext.Current.Session["userid"] == null)
         {
             Page.ClientScript.RegisterStartupScript(GetType(), "SighOff", "<script>SignOff();</script>");
+            return;
         }
 
         if (!IsPostBack)
@@ -117,16 +118,18 @@ public partial class management_IFS_FundManagers : System.Web.UI.Page
             if (para[0].ToString() == "Delete")
             {
                 string constr = ConfigurationSettings.AppSettings["DBConnectionDefault"];
-                SqlConnection cn = new SqlConnection(constr);
-                cn.Open();
-                SqlCommand cmd = new SqlCommand("PRC_IFSFMINSERTUPDATEFETCHDELETE", cn);
-                cmd.CommandType = CommandType.StoredProcedure;
-                cmd.Parameters.AddWithValue("@ACTION", "IFSFMDelete");
-                cmd.Parameters.AddWithValue("@FUNDMANAGER_ID", para[1].ToString());
-                cmd.Parameters.AddWithValue("@UserId", Convert.ToString(HttpContext.Current.Session["userid"]));
-                cmd.ExecuteNonQuery();
-                cn.Close();
-                cn.Dispose();
+                using (SqlConnection cn = new SqlConnection(constr))
+                {
+                    cn.Open();
+                    SqlCommand cmd = new SqlCommand("PRC_IFSFMINSERTUPDATEFETCHDELETE", cn);
+                    cmd.CommandType = CommandType.StoredProcedure;
+                    cmd.Parameters.AddWithValue("@ACTION", "IFSFMDelete");
+                    cmd.Parameters.AddWithValue("@FUNDMANAGER_ID", para[1].ToString());
+                    cmd.Parameters.AddWithValue("@UserId", Convert.ToString(HttpContext.Current.Session["userid"]));
+                    cmd.ExecuteNonQuery();
+                    cn.Close();
+                    cn.Dispose();
+                }
                 this.IFSFMDetailsGrid.DataBind();
             }
             else if (para[0].ToString() == "GridBind")
@@ -152,8 +155,9 @@ public partial class management_IFS_FundManagers : System.Web.UI.Page
         {
             string Id = ((Label)IFSFMDetailsGrid.FindEditFormTemplateControl("lblId")).Text;
             DataTable dtUserNameExits = new DataTable();
-            dtUserNameExits = oDBEngine.GetDataTable("Trans_FundManager", " FundManager_FMID", " FundManager_FMID='" + Fmmanager.ToString().Replace("'", "''") + "' and FundManager_IfsCode='" + Session["KeyVal_InternalID_New"].ToString().Replace("'", "''") + "'");
-            if (dtUserNameExits.Rows.Count > 0)
+            dtUserNameExits = oDBEngine.GetDataTable("Trans_FundManager", " FundManager_FMID, FundManager_ID", " FundManager_FMID='" + Fmmanager.ToString().Replace("'", "''") + "' and FundManager_IfsCode='" + Session["KeyVal_InternalID_New"].ToString().Replace("'", "''") + "'");
+            // The row being edited is no duplicate of itself.
+            if (dtUserNameExits.Rows.Count > 0 && !(dtUserNameExits.Rows.Count == 1 && dtUserNameExits.Rows[0]["FundManager_ID"].ToString() == Id))
             {
                 Page.ClientScript.RegisterStartupScript(GetType(), "JScript", "<script>alert('This Combination Already Exists!')</script>");
             }

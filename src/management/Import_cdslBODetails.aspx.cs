@@ -41,16 +41,17 @@ public partial class management_Import_cdslBODetails : System.Web.UI.Page
     }
     protected void BtnSave_Click(object sender, EventArgs e)
     {
+        string FilePath = null;
+        string picturePath = null;
+        string RelativePath = null;
         try
         {
             System.Text.StringBuilder sbBuilder = new System.Text.StringBuilder();
-            string FilePath;
-            string picturePath;
             string FullFilename = Path.GetFullPath(OFDSelectFile.PostedFile.FileName);
             string FileName = Path.GetFileName(OFDSelectFile.PostedFile.FileName);
-            // The upload is first saved under the web path from SaveCSV. The file the database
-            // reads is written under SaveCSVsql.
-            string RelativePath = Path.Combine(System.Configuration.ConfigurationManager.AppSettings["SaveCSV"], FileName);
+            // The upload is first saved under the web path from SaveCSV, in a name of the server's
+            // own choosing, not the client's. The file the database reads is written under SaveCSVsql.
+            RelativePath = Path.Combine(System.Configuration.ConfigurationManager.AppSettings["SaveCSV"], Path.GetRandomFileName());
 
             OFDSelectFile.SaveAs(MapPath(RelativePath));
             FileInfo oFileInfoOrginal = new FileInfo(MapPath(RelativePath));
@@ -176,8 +177,16 @@ public partial class management_Import_cdslBODetails : System.Web.UI.Page
                     }
                 }
             }
-            // Temporary files are removed only when no exception occurs; the catch block leaves
-            // them in place.
+        }
+        catch (Exception ex)
+        {
+            importstatus.Text = ex.Message.ToString() + "<br>";
+            importstatus.Text += "Error importing. Please try again";
+        }
+        finally
+        {
+            // Temporary files are removed whether or not an exception occurs, so a failed import
+            // leaves no copy behind to block the next one.
             if (System.IO.File.Exists(FilePath) == true)
             {
                 System.IO.File.Delete(FilePath);
@@ -186,15 +195,10 @@ public partial class management_Import_cdslBODetails : System.Web.UI.Page
             {
                 System.IO.File.Delete(picturePath);
             }
-            if (System.IO.File.Exists(MapPath(RelativePath)) == true)
+            if (RelativePath != null && System.IO.File.Exists(MapPath(RelativePath)) == true)
             {
                 System.IO.File.Delete(MapPath(RelativePath));
             }
-        }
-        catch (Exception ex)
-        {
-            importstatus.Text = ex.Message.ToString() + "<br>";
-            importstatus.Text += "Error importing. Please try again";
         }
     }
 

@@ -15,10 +15,12 @@ public partial class management_mktratechange : System.Web.UI.Page, System.Web.U
     /// Holds the reply that GetCallbackResult returns to the browser after RaiseCallbackEvent runs.
     /// </summary>
     private string data;
-    private static string Scrips;
+    // Kept in the user's session, as the callback that sets it and the Show that reads it come in
+    // separate requests.
+    private string Scrips { get { return (string)Session["mktratechange_Scrips"]; } set { Session["mktratechange_Scrips"] = value; } }
     private DBEngine oDBEngine = new DBEngine(ConfigurationManager.AppSettings["DBConnectionDefault"]);
     private Converter oconverter = new Converter();
-    private static DataSet ds = new DataSet();
+    private DataSet ds = new DataSet();
 
     protected void Page_PreInit(object sender, EventArgs e)
     {
@@ -112,10 +114,11 @@ public partial class management_mktratechange : System.Web.UI.Page, System.Web.U
 
     private void fn_instrument()
     {
-        // With "All" selected, every series in the segment is appended to Scrips. Any list already
-        // set by the callback is kept in front of them.
+        // With "All" selected, Scrips is rebuilt from every series in the segment, which takes in
+        // any list set by the callback or by an earlier Show.
         if (rdInstrumentAll.Checked == true)
         {
+            Scrips = null;
             DataTable Dt = oDBEngine.GetDataTable("Master_Equity", "distinct Equity_SeriesID", "Equity_ExchSegmentID='" + Convert.ToString(HttpContext.Current.Session["ExchangeSegmentID"]).Replace("'", "''") + "'");
             if (Dt.Rows.Count > 0)
             {
@@ -287,22 +290,24 @@ public partial class management_mktratechange : System.Web.UI.Page, System.Web.U
         string DTxml = oconverter.ConvertDataTableToXML(custDt);
         string connectionString = ConfigurationManager.AppSettings["DBConnectionDefault"];
 
-        SqlConnection myConnection = new SqlConnection(connectionString);
-        myConnection.Open();
-        SqlCommand myCommand = new SqlCommand("[Sp_MKtRateChangeCM]", myConnection);
-        myCommand.CommandType = System.Data.CommandType.StoredProcedure;
-        // The UPDATE call passes the edited rows as XML in @ALLMKTRATEDATE and "NA" as @product.
-        // The SELECT call does the reverse.
-        myCommand.Parameters.AddWithValue("@ALLMKTRATEDATE", DTxml);
-        myCommand.Parameters.AddWithValue("@segment", Convert.ToInt32(Session["usersegid"].ToString()));
-        myCommand.Parameters.AddWithValue("@Companyid", Session["LastCompany"].ToString());
-        myCommand.Parameters.AddWithValue("@date", this.dtFor.Value);
-        myCommand.Parameters.AddWithValue("@SettNo", Session["LastSettNo"].ToString().Substring(0, 7));
-        myCommand.Parameters.AddWithValue("@SettType", Session["LastSettNo"].ToString().Substring(7, 1));
-        myCommand.Parameters.AddWithValue("@product", "NA");
-        myCommand.Parameters.AddWithValue("@TYPE", "UPDATE");
-        rValue = myCommand.ExecuteNonQuery();
-        myConnection.Close();
+        using (SqlConnection myConnection = new SqlConnection(connectionString))
+        {
+            myConnection.Open();
+            SqlCommand myCommand = new SqlCommand("[Sp_MKtRateChangeCM]", myConnection);
+            myCommand.CommandType = System.Data.CommandType.StoredProcedure;
+            // The UPDATE call passes the edited rows as XML in @ALLMKTRATEDATE and "NA" as @product.
+            // The SELECT call does the reverse.
+            myCommand.Parameters.AddWithValue("@ALLMKTRATEDATE", DTxml);
+            myCommand.Parameters.AddWithValue("@segment", Convert.ToInt32(Session["usersegid"].ToString()));
+            myCommand.Parameters.AddWithValue("@Companyid", Session["LastCompany"].ToString());
+            myCommand.Parameters.AddWithValue("@date", this.dtFor.Value);
+            myCommand.Parameters.AddWithValue("@SettNo", Session["LastSettNo"].ToString().Substring(0, 7));
+            myCommand.Parameters.AddWithValue("@SettType", Session["LastSettNo"].ToString().Substring(7, 1));
+            myCommand.Parameters.AddWithValue("@product", "NA");
+            myCommand.Parameters.AddWithValue("@TYPE", "UPDATE");
+            rValue = myCommand.ExecuteNonQuery();
+            myConnection.Close();
+        }
         // rValue is the affected row count, and the reminder to run trade processing appears only
         // when it is positive.
         if (rValue > 0)

@@ -139,7 +139,8 @@ namespace DevExpress.Web.ASPxGridView
         {
             DataView result = null;
             DataSource.GetView("").Select(DataSourceSelectArguments.Empty, delegate(IEnumerable data) { result = (DataView)data; });
-            return result;
+            // A SqlDataSource gives nothing when a parameter is null (a session value that is gone): no rows.
+            return result ?? new DataView(new DataTable());
         }
 
         private string Key(DataRowView row)
@@ -150,6 +151,10 @@ namespace DevExpress.Web.ASPxGridView
         private void CreateEditForm()
         {
             DataView data = Select();
+            if (data.Table.Columns.Count == 0)
+            {
+                return;   // no rows and no columns to build the form from
+            }
             object item = null;
             foreach (DataRowView row in data)
             {
@@ -215,6 +220,10 @@ namespace DevExpress.Web.ASPxGridView
         // data source and leaves edit mode; a row error keeps the form open and is shown in it.
         private void UpdateEdit()
         {
+            if (editForm == null)
+            {
+                return;
+            }
             OrderedDictionary values = new OrderedDictionary();
             foreach (DictionaryEntry entry in ((IBindableTemplate)Templates.EditForm).ExtractValues(editForm))
             {

@@ -39,6 +39,7 @@ public partial class management_Stamp_FORates : System.Web.UI.Page, System.Web.U
         if (HttpContext.Current.Session["userid"] == null)
         {
             Page.ClientScript.RegisterStartupScript(GetType(), "SighOff", "<script>SignOff();</script>");
+            return;
         }
         Dateedit.EditFormatString = oconverter.GetDateFormat("Date");
         if (!IsPostBack)
@@ -779,6 +780,9 @@ public partial class management_Stamp_FORates : System.Web.UI.Page, System.Web.U
 
                 catch (Exception)
                 {
+                    // Nothing was saved, so the edit window stays open for the user to correct it.
+                    Page.ClientScript.RegisterStartupScript(GetType(), "JScript3", "<script>alert('Unable To Save. Please Check The Rates And Retry.');</script>");
+                    return;
                 }
 
         }
