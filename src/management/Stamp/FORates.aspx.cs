@@ -63,7 +63,7 @@ public partial class management_Stamp_FORates : System.Web.UI.Page, System.Web.U
                 ID = int.Parse(Request.QueryString["id"]);
                 HttpContext.Current.Session["KeyVal"] = ID;
             }
-            ((ASPxEditBase)Dateedit).Enabled = false;
+            Dateedit.Enabled = false;
             String[,] strFetch;
             if (ID != 0)
             {
@@ -84,7 +84,7 @@ public partial class management_Stamp_FORates : System.Web.UI.Page, System.Web.U
 
 
 
-            ((ASPxEditBase)ddlcmpname).Value = Session["LastCompany"].ToString();
+            ddlcmpname.Value = Session["LastCompany"].ToString();
             String[,] userSeg;
             userSeg = oDBEngine.GetFieldValue("tbl_master_segment", "seg_name", " seg_id='" + HttpContext.Current.Session["userlastsegment"].ToString() + "'", 1);
             if (userSeg[0, 0] != "n")
@@ -92,14 +92,14 @@ public partial class management_Stamp_FORates : System.Web.UI.Page, System.Web.U
                 ddlsegment.Text = userSeg[0, 0];
             }
 
-            String segid = strFetch[0, 1].ToString();
+            String segid = strFetch[0, 1];
             if (segid != "0")
             {
                 Page.ClientScript.RegisterStartupScript(typeof(System.Web.UI.Page), "script", "<script>display();</script>");
             }
 
-            ((ASPxEditBase)ddlcmpname).ClientEnabled = false;
-            ((ASPxEditBase)ddlsegment).ClientEnabled = false;
+            ddlcmpname.ClientEnabled = false;
+            ddlsegment.ClientEnabled = false;
             if (ddlsegment.Text.Contains("FO") || ddlsegment.Text.Contains("COMM") || ddlsegment.Text.Contains("CD"))
             {
                 Page.ClientScript.RegisterStartupScript(typeof(System.Web.UI.Page), "script3", "<script>displayfo();</script>");
@@ -110,16 +110,16 @@ public partial class management_Stamp_FORates : System.Web.UI.Page, System.Web.U
             }
             if (strFetch[0, 2] != "")
             {
-                ((ASPxEditBase)Dateedit).Value = Convert.ToDateTime(strFetch[0, 2]);
+                Dateedit.Value = Convert.ToDateTime(strFetch[0, 2]);
             }
             else
             {
-                ((ASPxEditBase)Dateedit).Value = null;
+                Dateedit.Value = null;
             }
             txtdelpurchase.Text = strFetch[0, 3];
             txtdelsale.Text = strFetch[0, 4];
             txtsoff.Text = strFetch[0, 5];
-            ((ASPxEditBase)ddlauction).Value = strFetch[0, 6];
+            ddlauction.Value = strFetch[0, 6];
             txtfpurchase.Text = strFetch[0, 7];
             txtfsale.Text = strFetch[0, 8];
             txtfexpiry.Text = strFetch[0, 9];
@@ -128,7 +128,7 @@ public partial class management_Stamp_FORates : System.Web.UI.Page, System.Web.U
             txtosale.Text = strFetch[0, 12];
             ddlfinalbasis.SelectedValue = strFetch[0, 13];
             txtfsrate.Text = strFetch[0, 14];
-            ((ASPxEditBase)ddlcharge).Value = strFetch[0, 15];
+            ddlcharge.Value = strFetch[0, 15];
             if (ddlcharge.Text == "None")
             {
                 Page.ClientScript.RegisterStartupScript(typeof(System.Web.UI.Page), "js", "<script>displaynotaccount();</script>");
@@ -140,7 +140,7 @@ public partial class management_Stamp_FORates : System.Web.UI.Page, System.Web.U
             ddlrmainacc.Text = strFetch[0, 16];
             ddlunracc.Text = strFetch[0, 17];
             ddlproacc.Text = strFetch[0, 18];
-            if (strFetch[0, 19].ToString().Trim() == "")
+            if (strFetch[0, 19].Trim() == "")
             {
                 txtGroup.Text = "";
             }
@@ -165,7 +165,7 @@ public partial class management_Stamp_FORates : System.Web.UI.Page, System.Web.U
         else
         {
 
-            ((ASPxEditBase)ddlcmpname).Value = Session["LastCompany"].ToString();
+            ddlcmpname.Value = Session["LastCompany"].ToString();
             String[,] userSeg;
             userSeg = oDBEngine.GetFieldValue("tbl_master_segment", "seg_name", " seg_id='" + HttpContext.Current.Session["userlastsegment"].ToString() + "'", 1);
             if (userSeg[0, 0] != "n")
@@ -174,19 +174,19 @@ public partial class management_Stamp_FORates : System.Web.UI.Page, System.Web.U
             }
 
 
-            ((ASPxEditBase)ddlcmpname).ClientEnabled = false;
-            ((ASPxEditBase)ddlsegment).ClientEnabled = false;
+            ddlcmpname.ClientEnabled = false;
+            ddlsegment.ClientEnabled = false;
 
             ddlunracc.Items.Insert(0, new ListEditItem("--Select --"));
-            ((ASPxEditBase)ddlunracc).Value = "--Select Account--";
+            ddlunracc.Value = "--Select Account--";
             ddlrmainacc.Items.Insert(0, new ListEditItem("--Select --"));
-            ((ASPxEditBase)ddlrmainacc).Value = "--Select Account--";
+            ddlrmainacc.Value = "--Select Account--";
             ddlproacc.Items.Insert(0, new ListEditItem("--Select--"));
-            ((ASPxEditBase)ddlproacc).Value = "--Select Account--";
-            ((ASPxEditBase)Dateedit).Value = oDBEngine.GetDate();
+            ddlproacc.Value = "--Select Account--";
+            Dateedit.Value = oDBEngine.GetDate();
             HttpContext.Current.Session["KeyVal"] = 0;
-            ((ASPxEditBase)ddlcharge).Value = "All";
-            ((ASPxEditBase)ddlauction).Value = "No";
+            ddlcharge.Value = "All";
+            ddlauction.Value = "No";
 
         }
         Page.ClientScript.RegisterStartupScript(GetType(), "JScript", "<script language='javascript'>OnSegmentChanged('" + ddlsegment.Text + "');</script>");
@@ -249,7 +249,7 @@ public partial class management_Stamp_FORates : System.Web.UI.Page, System.Web.U
             unracc = ddlunracc.SelectedItem.Value.ToString();
         }
 
-        segment = ((ASPxEditBase)ddlsegment).Value.ToString();
+        segment = ddlsegment.Value.ToString();
         if (ddlproacc.Text == "0")
         {
             proacc = "0";
@@ -268,7 +268,7 @@ public partial class management_Stamp_FORates : System.Web.UI.Page, System.Web.U
         }
         else
         {
-            delpurchase = Convert.ToDecimal(txtdelpurchase.Text.ToString());
+            delpurchase = Convert.ToDecimal(txtdelpurchase.Text);
         }
         if (txtdelsale.Text == "")
         {
@@ -276,7 +276,7 @@ public partial class management_Stamp_FORates : System.Web.UI.Page, System.Web.U
         }
         else
         {
-            delsale = Convert.ToDecimal(txtdelsale.Text.ToString());
+            delsale = Convert.ToDecimal(txtdelsale.Text);
         }
         if (txtsoff.Text == "")
         {
@@ -284,7 +284,7 @@ public partial class management_Stamp_FORates : System.Web.UI.Page, System.Web.U
         }
         else
         {
-            soff = Convert.ToDecimal(txtsoff.Text.ToString());
+            soff = Convert.ToDecimal(txtsoff.Text);
         }
         if (txtdelpurchaseETF.Text == "")
         {
@@ -292,7 +292,7 @@ public partial class management_Stamp_FORates : System.Web.UI.Page, System.Web.U
         }
         else
         {
-            delpurchaseETF = Convert.ToDecimal(txtdelpurchaseETF.Text.ToString());
+            delpurchaseETF = Convert.ToDecimal(txtdelpurchaseETF.Text);
         }
         if (txtdelsaleETF.Text == "")
         {
@@ -300,7 +300,7 @@ public partial class management_Stamp_FORates : System.Web.UI.Page, System.Web.U
         }
         else
         {
-            delsaleETF = Convert.ToDecimal(txtdelsaleETF.Text.ToString());
+            delsaleETF = Convert.ToDecimal(txtdelsaleETF.Text);
         }
         if (txtsoffETF.Text == "")
         {
@@ -308,7 +308,7 @@ public partial class management_Stamp_FORates : System.Web.UI.Page, System.Web.U
         }
         else
         {
-            soffETF = Convert.ToDecimal(txtsoffETF.Text.ToString());
+            soffETF = Convert.ToDecimal(txtsoffETF.Text);
         }
 
         if (txtfpurchase.Text == "")
@@ -317,7 +317,7 @@ public partial class management_Stamp_FORates : System.Web.UI.Page, System.Web.U
         }
         else
         {
-            fpurchase = Convert.ToDecimal(txtfpurchase.Text.ToString());
+            fpurchase = Convert.ToDecimal(txtfpurchase.Text);
         }
         if (txtfsale.Text == "")
         {
@@ -325,7 +325,7 @@ public partial class management_Stamp_FORates : System.Web.UI.Page, System.Web.U
         }
         else
         {
-            fsale = Convert.ToDecimal(txtfsale.Text.ToString());
+            fsale = Convert.ToDecimal(txtfsale.Text);
         }
         if (txtopurchase.Text == "")
         {
@@ -333,7 +333,7 @@ public partial class management_Stamp_FORates : System.Web.UI.Page, System.Web.U
         }
         else
         {
-            opurchase = Convert.ToDecimal(txtopurchase.Text.ToString());
+            opurchase = Convert.ToDecimal(txtopurchase.Text);
         }
         if (txtfsrate.Text == "")
         {
@@ -341,7 +341,7 @@ public partial class management_Stamp_FORates : System.Web.UI.Page, System.Web.U
         }
         else
         {
-            fsrate = Convert.ToDecimal(txtfsrate.Text.ToString());
+            fsrate = Convert.ToDecimal(txtfsrate.Text);
         }
         if (txtfexpiry.Text == "")
         {
@@ -349,7 +349,7 @@ public partial class management_Stamp_FORates : System.Web.UI.Page, System.Web.U
         }
         else
         {
-            fexpiry = Convert.ToDecimal(txtfexpiry.Text.ToString());
+            fexpiry = Convert.ToDecimal(txtfexpiry.Text);
         }
         if (txtosale.Text == "")
         {
@@ -357,7 +357,7 @@ public partial class management_Stamp_FORates : System.Web.UI.Page, System.Web.U
         }
         else
         {
-            tosale = Convert.ToDecimal(txtosale.Text.ToString());
+            tosale = Convert.ToDecimal(txtosale.Text);
         }
         if (txtGroup.Text == "")
         {
@@ -365,7 +365,7 @@ public partial class management_Stamp_FORates : System.Web.UI.Page, System.Web.U
         }
         else
         {
-            group = txtGroup_hidden.Text.ToString();
+            group = txtGroup_hidden.Text;
         }
 
         String updateQuery;
@@ -474,7 +474,7 @@ public partial class management_Stamp_FORates : System.Web.UI.Page, System.Web.U
                     updateCmd.Parameters.AddWithValue("@StampRates_CompanyID", ddlcmpname.SelectedItem.Value);
                     updateCmd.Parameters.AddWithValue("@StampRates_ExchangeSegmentID", segment);
                     updateCmd.Parameters.AddWithValue("@StampRates_RateDelBuy", delpurchase);
-                    updateCmd.Parameters.AddWithValue("@StampRates_DateFrom", ((ASPxEditBase)Dateedit).Value ?? "");
+                    updateCmd.Parameters.AddWithValue("@StampRates_DateFrom", Dateedit.Value ?? "");
                     updateCmd.Parameters.AddWithValue("@StampRates_RateDelSale", delsale);
                     updateCmd.Parameters.AddWithValue("@StampRates_RateSqr", soff);
                     updateCmd.Parameters.AddWithValue("@StampRates_OnAuction", auction);
@@ -516,10 +516,10 @@ public partial class management_Stamp_FORates : System.Web.UI.Page, System.Web.U
             try
             {
                 string chk = "";
-                DT = oDBEngine.GetDataTable("select StampRates_DateFrom from Config_StampRates where StampRates_ExchangeSegmentID='" + Session["Usersegid"].ToString() + "' and StampRates_CompanyID='" + Session["LastCompany"].ToString() + "' and StampRates_ChargeGroupID='" + txtGroup_hidden.Text.ToString().Replace("'", "''") + "' ");
+                DT = oDBEngine.GetDataTable("select StampRates_DateFrom from Config_StampRates where StampRates_ExchangeSegmentID='" + Session["Usersegid"].ToString() + "' and StampRates_CompanyID='" + Session["LastCompany"].ToString() + "' and StampRates_ChargeGroupID='" + txtGroup_hidden.Text.Replace("'", "''") + "' ");
                 for (int i = 0; i < DT.Rows.Count; i++)
                 {
-                    if (DT.Rows[i]["StampRates_DateFrom"].ToString() == Convert.ToString(((ASPxEditBase)Dateedit).Value).ToString())
+                    if (DT.Rows[i]["StampRates_DateFrom"].ToString() == Convert.ToString(Dateedit.Value))
                     {
                         Page.ClientScript.RegisterStartupScript(GetType(), "JScript21", "<script>ALERT('');</script>");
                         chk = "checked";
@@ -558,9 +558,9 @@ public partial class management_Stamp_FORates : System.Web.UI.Page, System.Web.U
                         objSqlCmd.Parameters.AddWithValue("@StampRates_ExchangeSegmentID", "");
                     }
                
-                    if (((ASPxEditBase)Dateedit).Value != null)
+                    if (Dateedit.Value != null)
                     {
-                        objSqlCmd.Parameters.AddWithValue("@StampRates_DateFrom", ((ASPxEditBase)Dateedit).Value);
+                        objSqlCmd.Parameters.AddWithValue("@StampRates_DateFrom", Dateedit.Value);
                     }
                     else
                     {
@@ -763,7 +763,7 @@ public partial class management_Stamp_FORates : System.Web.UI.Page, System.Web.U
                     if (txtGroup_hidden.Text != "")
                     {
                       
-                        objSqlCmd.Parameters.AddWithValue("@StampRates_ChargeGroupID", txtGroup_hidden.Text.ToString());
+                        objSqlCmd.Parameters.AddWithValue("@StampRates_ChargeGroupID", txtGroup_hidden.Text);
                     }
                     else
                     {
@@ -793,11 +793,10 @@ public partial class management_Stamp_FORates : System.Web.UI.Page, System.Web.U
     void System.Web.UI.ICallbackEventHandler.RaiseCallbackEvent(String eventArgument)
     {
         String[] splitStr;
-        String strRecord = eventArgument.ToString();
-        splitStr = strRecord.Split('~');
+        splitStr = eventArgument.Split('~');
         if (splitStr[0] == "Segment")
         {
-            Session["Key"] = splitStr[1].ToString();
+            Session["Key"] = splitStr[1];
             DT = oDBEngine.GetDataTable("tbl_master_companyExchange", "exch_segmentId", " exch_compId='" + splitStr[1].Replace("'", "''") + "'");
             if (DT.Rows.Count > 0)
             {
