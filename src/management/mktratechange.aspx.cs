@@ -58,8 +58,7 @@ public partial class management_mktratechange : System.Web.UI.Page, System.Web.U
     /// </summary>
     void ICallbackEventHandler.RaiseCallbackEvent(string eventArgument)
     {
-        string s = eventArgument.ToString();
-        string[] stuff = s.Split('~');
+        string[] stuff = eventArgument.Split('~');
         String vals = "";
         String desc = "";
 
@@ -101,8 +100,7 @@ public partial class management_mktratechange : System.Web.UI.Page, System.Web.U
         if (detailsst[0, 0] != "n")
         {
             String[] StSetDates;
-            String BankSelectDt = detailsst[0, 0].ToString();
-            StSetDates = BankSelectDt.Split(',');
+            StSetDates = detailsst[0, 0].Split(',');
 
             // Value, MinDate and MaxDate are all set to the settlement start date, so the picker
             // offers only that one day.
@@ -234,12 +232,12 @@ public partial class management_mktratechange : System.Web.UI.Page, System.Web.U
 
     protected void txtUnitPric_TextChanged(object sender, EventArgs e)
     {
-        string unitprice = ((TextBox)sender).Text.ToString();
+        string unitprice = ((TextBox)sender).Text;
         string ctrlid = ((TextBox)sender).ClientID, setfocus;
         // A ClientID such as "grdmktrate_ctl05_txtUnitPric" gives rowid "ctl05" and id 5. The row
         // index is id - 2 = 3, and focus then moves to "grdmktrate_ctl06_txtUnitPric".
         string[] strSplitArr = ctrlid.Split('_');
-        string rowid = strSplitArr[1].ToString();
+        string rowid = strSplitArr[1];
         Int32 id = Convert.ToInt32(rowid.Substring(3));
         TextBox mktval = (TextBox)this.grdmktrate.Rows[id - 2].FindControl("txtMarketValue");
         TextBox uprice = (TextBox)this.grdmktrate.Rows[id - 2].FindControl("txtUnitPriceQuantity");
@@ -247,8 +245,7 @@ public partial class management_mktratechange : System.Web.UI.Page, System.Web.U
         // Market value is rate × quantity, for example 12.5 × 40 = 500.0. Text that is not numeric
         // throws FormatException.
         mktval.Text = Convert.ToString(Convert.ToDecimal(unitprice) * Convert.ToDecimal(uprice.Text));
-        setfocus = null;
-        setfocus = strSplitArr[0].ToString() + "_" + rowid.Substring(0,3) + (id + 1).ToString("00") + "_" + strSplitArr[2].ToString();
+        setfocus = strSplitArr[0] + "_" + rowid.Substring(0,3) + (id + 1).ToString("00") + "_" + strSplitArr[2];
         ScriptManager.RegisterStartupScript(this, this.GetType(), "tabindexset", "tabindexset('" + setfocus + "');", true);
     }
     protected void btnupdate_Click(object sender, EventArgs e)
@@ -264,16 +261,16 @@ public partial class management_mktratechange : System.Web.UI.Page, System.Web.U
 
         Label lblCustTransID;
         TextBox txtUnitPrice, txtMarketValue, txtUnitPriceQty;
-        System.Web.UI.WebControls.Label lblExchTradeID;
+        Label lblExchTradeID;
         DataRow custRows;
 
         foreach (GridViewRow g in grdmktrate.Rows)
         {
-            lblCustTransID = (System.Web.UI.WebControls.Label)g.FindControl("lblCustTransactionID");
+            lblCustTransID = (Label)g.FindControl("lblCustTransactionID");
             txtUnitPrice = (TextBox)g.FindControl("txtUnitPric");
             txtMarketValue = (TextBox)g.FindControl("txtMarketValue");
             txtUnitPriceQty = (TextBox)g.FindControl("txtUnitPriceQuantity");
-            lblExchTradeID = (System.Web.UI.WebControls.Label)g.FindControl("lblExchangeTradesID");
+            lblExchTradeID = (Label)g.FindControl("lblExchangeTradesID");
 
             custRows = custDt.NewRow();
             custRows[0] = lblCustTransID.Text;
