@@ -56,7 +56,7 @@ public partial class management_IFS_FundManagers : System.Web.UI.Page
         if (Request.QueryString["formtype"] != null)
         {
             ID = Session["IFSCode"].ToString();
-            Session["KeyVal_InternalID_New"] = ID.ToString();
+            Session["KeyVal_InternalID_New"] = ID;
         }
         else if (Session["IFSCode"] != null)
         {
@@ -64,7 +64,7 @@ public partial class management_IFS_FundManagers : System.Web.UI.Page
             Session["KeyVal_InternalID_New"] = Session["IFSCode"].ToString();
         }
 
-        Session["userEntryProfileDP"] = oDBEngine.GetFieldValue("tbl_master_user", " User_EntryProfile as User_EntryProfile ", "user_id = " + Session["userid"].ToString(), 1)[0, 0].ToString();
+        Session["userEntryProfileDP"] = oDBEngine.GetFieldValue("tbl_master_user", " User_EntryProfile as User_EntryProfile ", "user_id = " + Session["userid"].ToString(), 1)[0, 0];
         hdnRights.Value = Session["userEntryProfileDP"].ToString();
     }
 
@@ -72,9 +72,6 @@ public partial class management_IFS_FundManagers : System.Web.UI.Page
     {
         TextBox tx = (TextBox)IFSFMDetailsGrid.FindEditFormTemplateControl("txtFundManager");
         tx.Attributes.Add("onkeyup", "CallList(this,'FundManager',event)");
-
-        ASPxDateEdit dt = (ASPxDateEdit)IFSFMDetailsGrid.FindEditFormTemplateControl("txtDateFrom");
-        ASPxDateEdit dttodate = (ASPxDateEdit)IFSFMDetailsGrid.FindEditFormTemplateControl("txtDateTo");
     }
 
     protected void IFSFMDetailsGrid_RowInserting(object sender, ASPxDataInsertingEventArgs e)
@@ -111,11 +108,11 @@ public partial class management_IFS_FundManagers : System.Web.UI.Page
 
     protected void IFSFMDetailsGrid_CustomCallback(object sender, ASPxGridViewCustomCallbackEventArgs e)
     {
-        string s = e.Parameters.ToString();
+        string s = e.Parameters;
         if (s.Length != 0)
         {
             String[] para = s.Split('~');
-            if (para[0].ToString() == "Delete")
+            if (para[0] == "Delete")
             {
                 string constr = ConfigurationSettings.AppSettings["DBConnectionDefault"];
                 using (SqlConnection cn = new SqlConnection(constr))
@@ -124,7 +121,7 @@ public partial class management_IFS_FundManagers : System.Web.UI.Page
                     SqlCommand cmd = new SqlCommand("PRC_IFSFMINSERTUPDATEFETCHDELETE", cn);
                     cmd.CommandType = CommandType.StoredProcedure;
                     cmd.Parameters.AddWithValue("@ACTION", "IFSFMDelete");
-                    cmd.Parameters.AddWithValue("@FUNDMANAGER_ID", para[1].ToString());
+                    cmd.Parameters.AddWithValue("@FUNDMANAGER_ID", para[1]);
                     cmd.Parameters.AddWithValue("@UserId", Convert.ToString(HttpContext.Current.Session["userid"]));
                     cmd.ExecuteNonQuery();
                     cn.Close();
@@ -132,7 +129,7 @@ public partial class management_IFS_FundManagers : System.Web.UI.Page
                 }
                 this.IFSFMDetailsGrid.DataBind();
             }
-            else if (para[0].ToString() == "GridBind")
+            else if (para[0] == "GridBind")
             {
                 this.IFSFMDetailsGrid.DataBind();
             }
@@ -154,10 +151,9 @@ public partial class management_IFS_FundManagers : System.Web.UI.Page
         else
         {
             string Id = ((Label)IFSFMDetailsGrid.FindEditFormTemplateControl("lblId")).Text;
-            DataTable dtUserNameExits = new DataTable();
-            dtUserNameExits = oDBEngine.GetDataTable("Trans_FundManager", " FundManager_FMID, FundManager_ID", " FundManager_FMID='" + Fmmanager.ToString().Replace("'", "''") + "' and FundManager_IfsCode='" + Session["KeyVal_InternalID_New"].ToString().Replace("'", "''") + "'");
+            DataTable dtFundManagerExists = oDBEngine.GetDataTable("Trans_FundManager", " FundManager_FMID, FundManager_ID", " FundManager_FMID='" + Fmmanager.Replace("'", "''") + "' and FundManager_IfsCode='" + Session["KeyVal_InternalID_New"].ToString().Replace("'", "''") + "'");
             // The row being edited is no duplicate of itself.
-            if (dtUserNameExits.Rows.Count > 0 && !(dtUserNameExits.Rows.Count == 1 && dtUserNameExits.Rows[0]["FundManager_ID"].ToString() == Id))
+            if (dtFundManagerExists.Rows.Count > 0 && !(dtFundManagerExists.Rows.Count == 1 && dtFundManagerExists.Rows[0]["FundManager_ID"].ToString() == Id))
             {
                 Page.ClientScript.RegisterStartupScript(GetType(), "JScript", "<script>alert('This Combination Already Exists!')</script>");
             }
@@ -174,7 +170,6 @@ public partial class management_IFS_FundManagers : System.Web.UI.Page
 
     private void InsertFMDetails()
     {
-        bool IsEditing = IFSFMDetailsGrid.IsEditing;
         objGenericStoreProcedure = new GenericStoreProcedure();
 
         string fundManager = ((TextBox)IFSFMDetailsGrid.FindEditFormTemplateControl("txtFundManager_hidden")).Text;
@@ -215,8 +210,7 @@ public partial class management_IFS_FundManagers : System.Web.UI.Page
         Parm[6] = "FUNDMANAGER_DATETO" + "|" + GenericStoreProcedure.ParamDBType.DBDateTime + "|" + 0 + "|" + Convert.ToDateTime(txtdtto) + "|" + GenericStoreProcedure.ParamType.IN;
         Parm[7] = "UserId" + "|" + GenericStoreProcedure.ParamDBType.DBInt + "|" + 0 + "|" + UserId + "|" + GenericStoreProcedure.ParamType.IN;
 
-        DataTable Objdt2 = new DataTable();
-        Objdt2 = objGenericStoreProcedure.Procedure_DataTable(Parm, "PRC_IFSFMINSERTUPDATEFETCHDELETE");
+        objGenericStoreProcedure.Procedure_DataTable(Parm, "PRC_IFSFMINSERTUPDATEFETCHDELETE");
 
         ScriptManager.RegisterStartupScript(this, GetType(), "RefreshPage11", "RefreshPage();", true);
         isopen = true;
@@ -225,7 +219,6 @@ public partial class management_IFS_FundManagers : System.Web.UI.Page
 
     private void UpdateFMDetails(string Id)
     {
-        bool IsEditing = IFSFMDetailsGrid.IsEditing;
         objGenericStoreProcedure = new GenericStoreProcedure();
 
         string fundManager = ((TextBox)IFSFMDetailsGrid.FindEditFormTemplateControl("txtFundManager_hidden")).Text;
@@ -267,8 +260,7 @@ public partial class management_IFS_FundManagers : System.Web.UI.Page
         Parm[9] = "FUNDMANAGER_DATETO" + "|" + GenericStoreProcedure.ParamDBType.DBDateTime + "|" + 0 + "|" + Convert.ToDateTime(txtdtto) + "|" + GenericStoreProcedure.ParamType.IN;
         Parm[10] = "UserId" + "|" + GenericStoreProcedure.ParamDBType.DBInt + "|" + 0 + "|" + UserId + "|" + GenericStoreProcedure.ParamType.IN;
 
-        DataTable Objdt2 = new DataTable();
-        Objdt2 = objGenericStoreProcedure.Procedure_DataTable(Parm, "PRC_IFSFMINSERTUPDATEFETCHDELETE");
+        objGenericStoreProcedure.Procedure_DataTable(Parm, "PRC_IFSFMINSERTUPDATEFETCHDELETE");
 
         ScriptManager.RegisterStartupScript(this, GetType(), "RefreshPage11", "RefreshPage();", true);
         isopen = true;
@@ -276,8 +268,8 @@ public partial class management_IFS_FundManagers : System.Web.UI.Page
 
     protected void btnCancel_Click(object sender, EventArgs e)
     {
-        Label lblUserNameErrorMsg = (Label)IFSFMDetailsGrid.FindEditFormTemplateControl("lblFundManagerErrorMsg");
-        lblUserNameErrorMsg.Visible = false;
+        Label lblFundManagerErrorMsg = (Label)IFSFMDetailsGrid.FindEditFormTemplateControl("lblFundManagerErrorMsg");
+        lblFundManagerErrorMsg.Visible = false;
         ScriptManager.RegisterStartupScript(this, GetType(), "OldState", "OldState();", true);
     }
 }
