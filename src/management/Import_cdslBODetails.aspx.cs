@@ -89,7 +89,7 @@ public partial class management_Import_cdslBODetails : System.Web.UI.Page
                     InputType[1] = "V";
                     InputType[2] = "V";
 
-                    InputValue[0] = FilePath.ToString().Trim();
+                    InputValue[0] = FilePath.Trim();
                     InputValue[1] = "DPA5";
                     InputValue[2] = Session["userid"].ToString();
 
@@ -108,7 +108,7 @@ public partial class management_Import_cdslBODetails : System.Web.UI.Page
                         StreamWriter swCsv1 = new StreamWriter(picturePath);
                         swCsv1.Write(sbBuilder);
                         swCsv1.Close();
-                        InputValue[0] = picturePath.ToString().Trim();
+                        InputValue[0] = picturePath.Trim();
                         SQLProcedures.SelectProcedureArr("SP_Import_signature", InputName, InputType, InputValue);
                     }
                     importstatus.Text = "File " + FileName + " Successfully Updated ";
@@ -156,7 +156,7 @@ public partial class management_Import_cdslBODetails : System.Web.UI.Page
                             InputType[2] = "V";
 
                             InputValue[0] = "DPS8";
-                            InputValue[1] = picturePath.ToString().Trim();
+                            InputValue[1] = picturePath.Trim();
                             InputValue[2] = Session["userid"].ToString();
                             SQLProcedures.SelectProcedureArr("SP_Import_signature", InputName, InputType, InputValue);
                         }
@@ -180,7 +180,7 @@ public partial class management_Import_cdslBODetails : System.Web.UI.Page
         }
         catch (Exception ex)
         {
-            importstatus.Text = ex.Message.ToString() + "<br>";
+            importstatus.Text = ex.Message + "<br>";
             importstatus.Text += "Error importing. Please try again";
         }
         finally
@@ -215,7 +215,7 @@ public partial class management_Import_cdslBODetails : System.Web.UI.Page
         string[] fileEntries = Directory.GetFiles(path, type + name + "*.bmp");
         if (fileEntries.Length > 0)
         {
-            importstatus.Text = fileEntries[0].ToString();
+            importstatus.Text = fileEntries[0];
             string NewFilePath;
             string RelativePathSave = type + name + ".bmp";
             string signatureFolder = Path.GetFullPath(MapPath("..\\Documents\\CDSL_Signatures\\"));
@@ -225,7 +225,7 @@ public partial class management_Import_cdslBODetails : System.Web.UI.Page
             {
                 return;
             }
-            FileInfo oFileInfoOrginal = new FileInfo(fileEntries[0].ToString());
+            FileInfo oFileInfoOrginal = new FileInfo(fileEntries[0]);
             // Overwrite is true, so a later import replaces an earlier image of the same name.
             oFileInfoOrginal.CopyTo(NewFilePath, true);
             strBuilder.Append(type + "," + name + ",CDSL_Signatures/" + RelativePathSave + ";");
@@ -248,17 +248,17 @@ public partial class management_Import_cdslBODetails : System.Web.UI.Page
         String ColumnName = String.Empty;
         int iRefRow = 1;
 
-        string[] Fie = File.ReadAllLines(FilePath);
+        string[] FileLines = File.ReadAllLines(FilePath);
 
         DtCSV = ds.Tables.Add();
 
 
         int Columns = 0;
-        foreach (string FF in Fie)
+        foreach (string Line in FileLines)
         {
-            if (Columns < FF.Split('~').Length)
+            if (Columns < Line.Split('~').Length)
             {
-                Columns = FF.Split('~').Length;
+                Columns = Line.Split('~').Length;
             }
         }
        
@@ -272,7 +272,7 @@ public partial class management_Import_cdslBODetails : System.Web.UI.Page
         // counter, H and T lines carry their own letter, and the remaining lines take the current
         // counter. Lines 00,01,02,00,01 get 2,2,2,3,3, because the counter starts at 1.
         DtCSV.Columns.Add(new DataColumn("RowRef", typeof(System.String)));
-        foreach (string csvLine in Fie)
+        foreach (string csvLine in FileLines)
         {
             DataRow drCSV = DtCSV.NewRow();
             String[] sa = csvLine.Split('~');
